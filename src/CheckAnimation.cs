@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class CheckAnimation : MonoBehaviour
+{
+    /// <summary>
+    /// Returns true only when the object itself carries an Animator; child objects are not
+    /// searched.
+    /// </summary>
+    public bool HasAnimation(GameObject targetObject)
+    {
+        Transform targetTransform = targetObject.transform;
+        return targetTransform.GetComponent<Animator>();
+    }
+}
