@@ -1,5 +1,5 @@
 using MQTTnet;
-using MQTTnet.Client;
+using System.Buffers;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -12,12 +12,17 @@ public class MqttClientManager
     /// </summary>
     private IMqttClient client;
 
+    /// <summary>
+    /// The broker's host: the environment variable MQTT_BROKER_HOST, else mqtt.broker.example.
+    /// </summary>
+    private static string BrokerHost => System.Environment.GetEnvironmentVariable("MQTT_BROKER_HOST") ?? "mqtt.broker.example";
+
     public async Task InitializeAsync()
     {
-        var factory = new MqttFactory();
+        var factory = new MqttClientFactory();
         client = factory.CreateMqttClient();
         var options = new MqttClientOptionsBuilder()
-            .WithTcpServer("mqtt.broker.example", 1883)
+            .WithTcpServer(BrokerHost, 1883)
             .WithClientId("ue_amr_" + System.Guid.NewGuid().ToString())
             .Build();
 
@@ -26,7 +31,7 @@ public class MqttClientManager
         client.ApplicationMessageReceivedAsync += async e =>
         {
             string topic = e.ApplicationMessage.Topic;
-            var payloadBuffer = e.ApplicationMessage.Payload;
+            var payloadBuffer = e.ApplicationMessage.Payload.ToArray();
             if (payloadBuffer == null)
             {
                 return;
@@ -72,8 +77,8 @@ public class MqttClientManager
         {
             // Each publish connects, sends and disconnects a fresh client, so every call pays a
             // full connect; errors are only logged and never rethrown.
-            var client = new MqttFactory().CreateMqttClient();
-            await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("mqtt.broker.example",1883).Build());
+            var client = new MqttClientFactory().CreateMqttClient();
+            await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer(BrokerHost,1883).Build());
 
             var message = new MqttApplicationMessageBuilder()
                 .WithTopic(topic)

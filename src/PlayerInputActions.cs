@@ -10,6 +10,36 @@ public partial class @PlayerInputActions: IInputActionCollection2, IDisposable
     /// to this asset.
     /// </summary>
     public InputActionAsset asset { get; }
+    public @PlayerInputActions()
+    {
+        asset = InputActionAsset.FromJson(@"{
+    ""name"": ""PlayerInputActions"",
+    ""maps"": [
+        {
+            ""name"": ""Player"",
+            ""actions"": [
+                { ""name"": ""R"", ""type"": ""Button"" },
+                { ""name"": ""P"", ""type"": ""Button"" },
+                { ""name"": ""U"", ""type"": ""Button"" },
+                { ""name"": ""D"", ""type"": ""Button"" }
+            ],
+            ""bindings"": [
+                { ""path"": ""<Keyboard>/r"", ""action"": ""R"" },
+                { ""path"": ""<Keyboard>/p"", ""action"": ""P"" },
+                { ""path"": ""<Keyboard>/u"", ""action"": ""U"" },
+                { ""path"": ""<Keyboard>/d"", ""action"": ""D"" }
+            ]
+        }
+    ],
+    ""controlSchemes"": []
+}");
+        // Player
+        m_Player = asset.FindActionMap("Player", throwIfNotFound: true);
+        m_Player_R = m_Player.FindAction("R", throwIfNotFound: true);
+        m_Player_P = m_Player.FindAction("P", throwIfNotFound: true);
+        m_Player_U = m_Player.FindAction("U", throwIfNotFound: true);
+        m_Player_D = m_Player.FindAction("D", throwIfNotFound: true);
+    }
     public void Dispose()
     {
         // Destroys the asset object, so the wrapper and any map taken from it are unusable
@@ -72,6 +102,13 @@ public partial class @PlayerInputActions: IInputActionCollection2, IDisposable
         return asset.FindBinding(bindingMask, out action);
     }
 
+    // Player
+    private readonly InputActionMap m_Player;
+    private List<IPlayerActions> m_PlayerActionsCallbackInterfaces = new List<IPlayerActions>();
+    private readonly InputAction m_Player_R;
+    private readonly InputAction m_Player_P;
+    private readonly InputAction m_Player_U;
+    private readonly InputAction m_Player_D;
     public struct PlayerActions
     {
         /// <summary>

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class InstantActionData
+{
+    public List<ActionData> Actions { get; set; }
+}

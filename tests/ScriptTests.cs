@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+public class ScriptTests
+{
+    private class Recorder : PlayerInputActions.IPlayerActions
+    {
+        public readonly List<string> seen = new List<string>();
+        public void OnR(InputAction.CallbackContext context) => seen.Add("R " + context.phase);
+        public void OnP(InputAction.CallbackContext context) => seen.Add("P " + context.phase);
+        public void OnU(InputAction.CallbackContext context) => seen.Add("U " + context.phase);
+        public void OnD(InputAction.CallbackContext context) => seen.Add("D " + context.phase);
+    }
+
+    [Fact]
+    public void PlayerInputDeliversKeysToTheRegisteredHandler()
+    {
+        var input = new PlayerInputActions();
+        var recorder = new Recorder();
+        input.Player.SetCallbacks(recorder);
+        input.Enable();
+        Keyboard.Press("u");
+        Assert.Equal(new[] { "U Started", "U Performed", "U Canceled" }, recorder.seen);
+        input.Player.SetCallbacks(null);
+        Keyboard.Press("u");
+        Assert.Equal(3, recorder.seen.Count);
+        input.Disable();
+    }
+
+    [Fact]
+    public void HasAnimationLooksAtTheObjectAlone()
+    {
+        var station = new GameObject("station");
+        station.AddComponent<Animator>();
+        var parent = new GameObject("parent");
+        var child = new GameObject("child");
+        child.AddComponent<Animator>();
+        child.transform.SetParent(parent.transform);
+        var check = station.AddComponent<CheckAnimation>();
+        Assert.True(check.HasAnimation(station));
+        Assert.False(check.HasAnimation(parent));
+        FrameLoop.Clear();
+    }
+}
