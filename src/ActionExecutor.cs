@@ -210,8 +210,9 @@ public class ActionExecutor
                                     CompleteCallback(this, currentAction, callback); 
                                 };
 
+                                executingActions[currentAction.ActionId] = currentAction;
                                 animationController.OnKey1();
-                                owner.StartCoroutine(WaitForAnimationTimeout(currentAction.ActionId, "BarU", 5f, () =>
+                                yield return owner.StartCoroutine(WaitForAnimationTimeout(currentAction.ActionId, "BarU", 5f, () =>
                                 {
                                     CompleteCallback(this, currentAction, callback, "Pick operation timed out, did not receive animation completion signal.");
                                 }));
@@ -326,8 +327,10 @@ public class ActionExecutor
                                     node.Type = Node.NodeType.TRAY;
                                     CompleteCallback(this, currentAction, callback);
                                 };
+                                executingActions[currentAction.ActionId] = currentAction;
+                                animationController.pallet.name = "Pallet" + currentAction.ActionId;
                                 animationController.OnKey2();
-                                owner.StartCoroutine(WaitForAnimationTimeout(currentAction.ActionId, "BarD", 5f, () =>
+                                yield return owner.StartCoroutine(WaitForAnimationTimeout(currentAction.ActionId, "BarD", 5f, () =>
                                 {
                                     CompleteCallback(this, currentAction, callback, "Drop operation timed out, did not receive animation completion signal.");
                                 }));
@@ -426,7 +429,7 @@ public class ActionExecutor
         ActionData action = new ActionData();
         foreach (var item in executingActions)
         {
-            if (item.Key.Contains(palletName))
+            if (palletName.Contains(item.Key))
                 action = item.Value;
         }
         string baseActionId="";
@@ -467,7 +470,7 @@ public class ActionExecutor
 
                 foreach (var item in executingActions)
                 {
-                    if (!item.Key.Contains(palletName)) continue;
+                    if (!palletName.Contains(item.Key)) continue;
                     if (executingCoroutines.ContainsKey(item.Key + "_" + animationType))
                     {
                         if (executingCoroutines[item.Key + "_" + animationType] == null) continue;

@@ -15,6 +15,11 @@ public class RobotTests
         {'nodeId':'B','nodePosition':{'x':" + x + @",'y':4},'actions':[{'actionId':'b1','actionType':'gather'}]}],
         'edges':[{'edgeId':'e2','startNodeId':'A','endNodeId':'B','maxSpeed':1}]}";
 
+    private static string AtStations(string s1Actions, string s2Actions = "") => @"{'orderId':'o3','nodes':[
+        {'nodeId':'S1','nodeName':'S1','nodePosition':{'x':0,'y':0},'actions':[" + s1Actions + @"]},
+        {'nodeId':'S2','nodeName':'S2','nodePosition':{'x':0,'y':0},'actions':[" + s2Actions + @"]}],
+        'edges':[{'edgeId':'e3','startNodeId':'S1','endNodeId':'S2'}]}";
+
     private static void AssertState(string actionId, string status, string description)
     {
         var state = Scene.AwaitState(actionId);
@@ -86,5 +91,57 @@ public class RobotTests
         Scene.RunUntil(() => Debug.drawnLines.Count > 0);
         FrameLoop.Step(0.05f);
         Assert.Equal((new Vector3(0, 0, 0), new Vector3(3, 0, -4), Color.green), Debug.drawnLines.Single());
+    }
+
+    [Fact]
+    public void PicksAndDropsWithTheForkAnimation()
+    {
+        using var scene = new Scene();
+        var station = Scene.Station("S1");
+        scene.Send(AtStations("{'actionId':'p1','actionType':'pick'},{'actionId':'d1','actionType':'drop','actionParameters':{'blockAction':'reset'}}"));
+        float start = Time.time;
+        AssertState("p1", "FINISHED", "Action completed successfully.");
+        Assert.True(Time.time - start >= 3f);
+        Assert.Same(station.fork, station.pallet.parent);
+        AssertState("d1", "FINISHED", "Action completed successfully.");
+        Assert.True(Time.time - start >= 3f + 4.199f);
+        var s1 = scene.Part<OrderProcessor>("orderProcessor").CurrentOrder.Nodes[0];
+        Assert.Equal(Node.NodeType.TRAY, s1.Type);
+        Assert.Equal("reset", s1.Actions.Single().ActionType);
+    }
+
+    [Fact]
+    public void PickFailsWhenTheAnimationNeverEnds()
+    {
+        using var scene = new Scene();
+        Scene.Station("S1").GetComponent<Animator>().clips.Clear();
+        scene.Send(AtStations("{'actionId':'p1','actionType':'pick'}"));
+        float start = Time.time;
+        AssertState("p1", "FAILED", "Pick operation timed out, did not receive animation completion signal.");
+        Assert.True(Time.time - start >= 5f);
+    }
+
+    [Fact]
+    public void DropRefusalsAndTheHeldLoad()
+    {
+        using var scene = new Scene();
+        Scene.Station("S1");
+        new GameObject("S2").AddComponent<AnimationControllerAPM>();
+        scene.Send(AtStations(@"{'actionId':'d1','actionType':'drop'},
+            {'actionId':'p1','actionType':'pick','actionParameters':{'palletType':'COLUMN'}},
+            {'actionId':'d2','actionType':'drop','actionParameters':{'palletType':'TRAY'}},
+            {'actionId':'d3','actionType':'drop','actionParameters':{'palletType':'COLUMN'}},
+            {'actionId':'c1','actionType':'clearTargetPalletType'},
+            {'actionId':'p2','actionType':'pick','actionParameters':{'palletType':'TRAY'}},
+            {'actionId':'g1','actionType':'gather'},
+            {'actionId':'c2','actionType':'clearTargetPalletType'}",
+            "{'actionId':'d4','actionType':'drop'}"));
+        AssertState("d1", "FAILED", "Held pallet does not match, cannot place.");
+        AssertState("d2", "FAILED", "S1 is of type TRAY, currently carrying type COLUMN, cannot place.");
+        AssertState("d3", "FAILED", "S1 is of type NODE, cannot place type COLUMN.");
+        AssertState("p2", "FINISHED", "Action completed successfully.");
+        AssertState("g1", "FAILED", "Currently carrying a load, cannot perform action.");
+        AssertState("c2", "FINISHED", "Action completed successfully.");
+        AssertState("d4", "FAILED", "Current position S2 is of type NODE, pallet not specified, cannot place.");
     }
 }
