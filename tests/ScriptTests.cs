@@ -6,6 +6,21 @@ using Xunit;
 
 public class ScriptTests
 {
+    [Fact]
+    public void DisplayPositionShowsMapPositionAndHeading()
+    {
+        FrameLoop.Clear();
+        var robot = new GameObject("robot");
+        var display = robot.AddComponent<DisplayPosition>();
+        display.positionText = robot.AddComponent<TextMeshProUGUI>();
+        robot.transform.position = new Vector3(3f, 0.95f, -4f);
+        robot.transform.rotation = Quaternion.Euler(0f, 225f, 0f);
+        FrameLoop.Step(0.05f);
+        Assert.Equal("X: 3.00  Y: 4.00  Theta: -2.36 rad (-135.0°)", display.positionText.text);
+        Assert.Equal(90f, display.NormalizeEulerAngle(-270f));
+        FrameLoop.Clear();
+    }
+
     private class Recorder : PlayerInputActions.IPlayerActions
     {
         public readonly List<string> seen = new List<string>();
