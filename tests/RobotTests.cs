@@ -39,7 +39,7 @@ public class RobotTests
     public void FollowsAnOrderAndReportsEachAction()
     {
         using var scene = new Scene();
-        Scene.Station("S1");
+        Program.Station("S1");
         scene.Send(ExampleOrder);
         var a2 = Scene.AwaitState("a2");
         Assert.Equal(("FINISHED", "N2", "NODE"), ((string)a2["actionStatus"], (string)a2["referenceId"], (string)a2["referenceType"]));
@@ -97,7 +97,7 @@ public class RobotTests
     public void PicksAndDropsWithTheForkAnimation()
     {
         using var scene = new Scene();
-        var station = Scene.Station("S1");
+        var station = Program.Station("S1");
         scene.Send(AtStations("{'actionId':'p1','actionType':'pick'},{'actionId':'d1','actionType':'drop','actionParameters':{'blockAction':'reset'}}"));
         float start = Time.time;
         AssertState("p1", "FINISHED", "Action completed successfully.");
@@ -114,7 +114,7 @@ public class RobotTests
     public void PickFailsWhenTheAnimationNeverEnds()
     {
         using var scene = new Scene();
-        Scene.Station("S1").GetComponent<Animator>().clips.Clear();
+        Program.Station("S1").GetComponent<Animator>().clips.Clear();
         scene.Send(AtStations("{'actionId':'p1','actionType':'pick'}"));
         float start = Time.time;
         AssertState("p1", "FAILED", "Pick operation timed out, did not receive animation completion signal.");
@@ -125,7 +125,7 @@ public class RobotTests
     public void DropRefusalsAndTheHeldLoad()
     {
         using var scene = new Scene();
-        Scene.Station("S1");
+        Program.Station("S1");
         new GameObject("S2").AddComponent<AnimationControllerAPM>();
         scene.Send(AtStations(@"{'actionId':'d1','actionType':'drop'},
             {'actionId':'p1','actionType':'pick','actionParameters':{'palletType':'COLUMN'}},

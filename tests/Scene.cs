@@ -59,21 +59,6 @@ public sealed class Scene : IDisposable
     /// <summary>Whether the robot's receiving client is connected.</summary>
     public static bool Listening => broker.GetClientsAsync().Result.Any(c => c.Id.StartsWith("ue_amr_"));
 
-    /// <summary>A station as the example builds it: a fork animation with the clips BarU and BarD, a pallet and a fork.</summary>
-    public static AnimationControllerAPM Station(string name)
-    {
-        var station = new GameObject(name);
-        var controller = station.AddComponent<AnimationControllerAPM>();
-        var animator = station.AddComponent<Animator>();
-        animator.clips["BarU"] = 3f;
-        animator.clips["BarD"] = 4.199f;
-        controller.pallet = new GameObject("pallet").transform;
-        controller.fork = new GameObject("fork").transform;
-        controller.pallet.SetParent(station.transform);
-        controller.fork.SetParent(station.transform);
-        return controller;
-    }
-
     /// <summary>Runs frames of 50 ms of game time until done holds; fails after 30 s of real time.</summary>
     public static void RunUntil(Func<bool> done)
     {

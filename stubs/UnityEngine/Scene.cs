@@ -48,7 +48,7 @@ namespace UnityEngine
         public static GameObject Find(string name) => scene.FirstOrDefault(g => g.name == name);
 
         /// <summary>Calls the method of that name on each behaviour of this object that has one.</summary>
-        public void SendMessage(string methodName)
+        internal void SendMessage(string methodName)
         {
             foreach (var behaviour in components.OfType<MonoBehaviour>().ToArray()) behaviour.Call(methodName);
         }
@@ -84,11 +84,7 @@ namespace UnityEngine
             set => localPosition = parent == null ? value : value - parent.position;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value.x, value.y, value.z);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         /// <summary>Keeps the world position.</summary>
         public void SetParent(Transform newParent)
