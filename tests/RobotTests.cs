@@ -77,7 +77,8 @@ public class RobotTests
     {
         using var scene = new Scene();
         scene.Send(Drive(3));
-        Scene.RunUntil(() => Scene.Messages("AMR_Isaac_visualization").Any(m => (float)m["Velocity"]["x"] > 0.5f));
+        Scene.RunUntil(() => Scene.Messages("AMR_Isaac_visualization").Any(m => (float)m["Velocity"]["x"] > 0.5f)
+            && Scene.Messages("AMR_Isaac_pose").Length > 0);
         var pose = Scene.Messages("AMR_Isaac_pose").Last();
         Assert.Equal("amr1", (string)pose["SerialNumber"]);
         Assert.InRange((float)pose["X"], -0.5f, 3.5f);
