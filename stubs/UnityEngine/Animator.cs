@@ -35,7 +35,7 @@ namespace UnityEngine
                 startSent = true;
                 gameObject.SendMessage("OnAnimationStart");
             }
-            if (playing != null && Time.time - startedAt >= clips[playing])
+            if (Time.time - startedAt >= clips[playing])
             {
                 playing = null;
                 gameObject.SendMessage("OnAnimationEnd");
