@@ -36,8 +36,8 @@ public class PathMover
         // Convert Unity‐space rotation into VDA theta convention:
         // theta(VDA) = (90–py) + 90k
         // For k=0 (no wrap):
-        CurrentTheta = 90f - eulerYDegrees;
-        CurrentVdaTheta = CurrentTheta * Mathf.Deg2Rad;
+        CurrentTheta = eulerYDegrees;
+        CurrentVdaTheta = (90f - eulerYDegrees) * Mathf.Deg2Rad;
     }
 
     // Start moving along specified nodes and edges
@@ -45,7 +45,7 @@ public class PathMover
     {
         // A new route replaces the running one; the robot stays wherever it was when the old route
         // stopped.
-        if (IsMoving && moveCoroutine != null) owner.StopCoroutine(moveCoroutine);
+        if (moveCoroutine != null) owner.StopCoroutine(moveCoroutine);
         moveCoroutine = owner.StartCoroutine(MoveCoroutine(nodes, edges));
     }
 
