@@ -16,7 +16,7 @@ public class ActionExecutor
     private AnimationControllerAPM animationController = null;
     /// <summary>
     /// A non-empty id together with a non-COLUMN type means a load is held, which blocks every
-    /// action except clearTargetPalletType.
+    /// action except drop and clearTargetPalletType.
     /// </summary>
     private string currentPalletId = "";
     private string currentPalletType = "";
@@ -118,9 +118,9 @@ public class ActionExecutor
 
     private IEnumerator ExecuteAction(ActionData action, Node node, Action<ExecutionResult> callback)
     {
-        // Checked before the switch, so a loaded robot reports failure right away and nothing else
-        // runs.
-        if (!string.IsNullOrEmpty(currentPalletId) && !string.IsNullOrEmpty(currentPalletType) && currentPalletType != "COLUMN" && action.ActionType != "clearTargetPalletType")
+        // Checked before the switch, so a loaded robot reports failure right away for anything but
+        // a drop or clearTargetPalletType.
+        if (!string.IsNullOrEmpty(currentPalletId) && !string.IsNullOrEmpty(currentPalletType) && currentPalletType != "COLUMN" && action.ActionType != "drop" && action.ActionType != "clearTargetPalletType")
         {
             const string msg = "Currently carrying a load, cannot perform action.";
             CompleteCallback(this, action, callback, msg);
@@ -468,7 +468,7 @@ public class ActionExecutor
                 // Picks the key of the coroutine to stop: "BarU" for pick, "BarD" for drop.
                 string animationType = (action.ActionType == "pick") ? "BarU" : ((action.ActionType == "drop") ? "BarD" : "");
 
-                foreach (var item in executingActions)
+                foreach (var item in executingActions.ToList())
                 {
                     if (!palletName.Contains(item.Key)) continue;
                     if (executingCoroutines.ContainsKey(item.Key + "_" + animationType))
@@ -477,8 +477,7 @@ public class ActionExecutor
                         owner.StopCoroutine(executingCoroutines[item.Key + "_" + animationType]);
                     }
                     baseActionId=item.Key;
-                    // Removes from the dictionary it is looping over; a second match after a
-                    // removal would make the next iteration throw.
+                    // Loops over a copy, so removing from the dictionary is safe.
                     executingActions.Remove(item.Key);
                 }
                 // baseActionId stays empty when nothing matched, so no callback runs.

@@ -46,6 +46,18 @@ public class RobotTests
         Assert.Equal(("S1", "NODE"), ((string)Scene.States("a1")[0]["referenceId"], (string)Scene.States("a1")[0]["referenceType"]));
         Assert.Equal(("e1", "EDGE"), ((string)Scene.States("e1a")[0]["referenceId"], (string)Scene.States("e1a")[0]["referenceType"]));
         Assert.Equal(new Vector3(3f, 0.95f, -4f), scene.robot.transform.position);
+        Assert.Equal(0f, scene.robot.transform.eulerAngles.y);
+    }
+
+    [Fact]
+    public void ANewOrderReplacesOneStillAtItsFirstNode()
+    {
+        using var scene = new Scene();
+        scene.Send(AtStations("{'actionId':'g0','actionType':'gather'}"));
+        Scene.Run(1f);
+        scene.Send(Drive(3));
+        AssertState("b1", "FINISHED", "Action completed successfully.");
+        Assert.Equal(new Vector3(3f, 0.95f, -4f), scene.robot.transform.position);
     }
 
     [Fact]
@@ -99,7 +111,7 @@ public class RobotTests
     {
         using var scene = new Scene();
         var station = Program.Station("S1");
-        scene.Send(AtStations("{'actionId':'p1','actionType':'pick'},{'actionId':'d1','actionType':'drop','actionParameters':{'blockAction':'reset'}}"));
+        scene.Send(AtStations("{'actionId':'p1','actionType':'pick','actionParameters':{'palletType':'TRAY'}},{'actionId':'d1','actionType':'drop','actionParameters':{'blockAction':'reset'}}"));
         float start = Time.time;
         AssertState("p1", "FINISHED", "Action completed successfully.");
         Assert.True(Time.time - start >= 3f);
