@@ -68,15 +68,15 @@ public class ActionStateSender
 
     public IEnumerator SendCancelOrder(Node node, ActionData action)
     {
-        // Yields the Task object itself; Unity does not wait on a Task, so the coroutine goes on
-        // without waiting for the publish.
-        yield return SendActionStateAsync(
+        // Unity does not wait on a Task, so the coroutine waits until the publish is done.
+        var sendTask = SendActionStateAsync(
             action,
             node.NodeId,
             Node.NodeType.NODE.ToString(),
             "FINISHED",
             "Action received and is being canceled"
         );
+        yield return new WaitUntil(() => sendTask.IsCompleted);
     }
 
 }

@@ -77,7 +77,7 @@ public class MqttClientManager
         {
             // Each publish connects, sends and disconnects a fresh client, so every call pays a
             // full connect; errors are only logged and never rethrown.
-            var client = new MqttClientFactory().CreateMqttClient();
+            using var client = new MqttClientFactory().CreateMqttClient();
             await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer(BrokerHost,1883).Build());
 
             var message = new MqttApplicationMessageBuilder()
