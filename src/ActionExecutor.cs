@@ -101,7 +101,7 @@ public class ActionExecutor
     /// <summary>
     /// An empty or null msg means success; any text becomes the FAILED description.
     /// </summary>
-    void CompleteCallback(ActionExecutor actionExecutor, ActionData action, Action<ExecutionResult> callback, string msg = "")
+    void CompleteCallback(ActionData action, Action<ExecutionResult> callback, string msg = "")
     {
         if (callback != null)
         {
@@ -123,7 +123,7 @@ public class ActionExecutor
         if (!string.IsNullOrEmpty(currentPalletId) && !string.IsNullOrEmpty(currentPalletType) && currentPalletType != "COLUMN" && action.ActionType != "drop" && action.ActionType != "clearTargetPalletType")
         {
             const string msg = "Currently carrying a load, cannot perform action.";
-            CompleteCallback(this, action, callback, msg);
+            CompleteCallback(action, callback, msg);
         }
         else
         {
@@ -133,7 +133,7 @@ public class ActionExecutor
                     {
                         currentPalletId = "";
                         currentPalletType = "";
-                        CompleteCallback(this, action, callback);
+                        CompleteCallback(action, callback);
                         break;
                     }
                 case "pick":
@@ -182,7 +182,7 @@ public class ActionExecutor
                             // Waits roughly one frame so that completion is never reported in the
                             // same frame the action starts.
                             yield return new WaitForSeconds(Time.deltaTime);
-                            CompleteCallback(this, action, callback);
+                            CompleteCallback(action, callback);
                             break;
                         }
                         else
@@ -190,7 +190,7 @@ public class ActionExecutor
                             if (animationController.GetAnimationDuration("BarU") <= 0)
                             {
                                 yield return new WaitForSeconds(Time.deltaTime);
-                                CompleteCallback(this, action, callback);
+                                CompleteCallback(action, callback);
                                 break;
                             }
                             else
@@ -207,14 +207,14 @@ public class ActionExecutor
                                 actionCompletionCallbacks[currentAction.ActionId] = () =>
                                 {
                                     animationController.pallet.name = currentPalletId;
-                                    CompleteCallback(this, currentAction, callback); 
+                                    CompleteCallback(currentAction, callback); 
                                 };
 
                                 executingActions[currentAction.ActionId] = currentAction;
                                 animationController.OnKey1();
                                 yield return owner.StartCoroutine(WaitForAnimationTimeout(currentAction.ActionId, "BarU", 5f, () =>
                                 {
-                                    CompleteCallback(this, currentAction, callback, "Pick operation timed out, did not receive animation completion signal.");
+                                    CompleteCallback(currentAction, callback, "Pick operation timed out, did not receive animation completion signal.");
                                 }));
                             }
                         }
@@ -240,13 +240,13 @@ public class ActionExecutor
                         if (palletType != "" && currentPalletType != palletType)
                         {
                             string msg = $"{node.NodeName} is of type {palletType}, currently carrying type {currentPalletType}, cannot place.";
-                            CompleteCallback(this, action, callback, msg);
+                            CompleteCallback(action, callback, msg);
                             break;
                         }
                         else if (palletType != "" && node.Type.ToString() != palletType)
                         {
                             string msg = $"{node.NodeName} is of type {node.Type.ToString()}, cannot place type {palletType}.";
-                            CompleteCallback(this, action, callback, msg);
+                            CompleteCallback(action, callback, msg);
                             break;
                         }
 
@@ -260,7 +260,7 @@ public class ActionExecutor
                             currentPalletId = "";
                             currentPalletType = "";
                             yield return new WaitForSeconds(Time.deltaTime);
-                            CompleteCallback(this, action, callback);
+                            CompleteCallback(action, callback);
                             break;
                         }
                         else
@@ -270,27 +270,27 @@ public class ActionExecutor
                                 if (palletType == "" && animationController.pallet == null)
                                 {
                                     string msg = $"Current position {node.NodeName} is of type {node.Type.ToString()}, pallet not specified, cannot place.";
-                                    CompleteCallback(this, action, callback, msg);
+                                    CompleteCallback(action, callback, msg);
                                     break;
                                 }
                                 else if (palletType != "")
                                 {
                                     const string msg = "Pallet not found at current position, cannot place.";
-                                    CompleteCallback(this, action, callback, msg);
+                                    CompleteCallback(action, callback, msg);
                                     break;
                                 }
                             }
                             else if (animationController.pallet.name != currentPalletId)
                             {
                                 const string msg = "Held pallet does not match, cannot place.";
-                                CompleteCallback(this, action, callback, msg);
+                                CompleteCallback(action, callback, msg);
                                 break;
                             }
 
                             if (animationController.GetAnimationDuration("BarD") <= 0)
                             {
                                 yield return new WaitForSeconds(Time.deltaTime);
-                                CompleteCallback(this, action, callback);
+                                CompleteCallback(action, callback);
                                 break;
                             }
                             else
@@ -325,14 +325,14 @@ public class ActionExecutor
                                     // After the drop the node is marked TRAY, which changes the
                                     // type check of later drops there.
                                     node.Type = Node.NodeType.TRAY;
-                                    CompleteCallback(this, currentAction, callback);
+                                    CompleteCallback(currentAction, callback);
                                 };
                                 executingActions[currentAction.ActionId] = currentAction;
                                 animationController.pallet.name = "Pallet" + currentAction.ActionId;
                                 animationController.OnKey2();
                                 yield return owner.StartCoroutine(WaitForAnimationTimeout(currentAction.ActionId, "BarD", 5f, () =>
                                 {
-                                    CompleteCallback(this, currentAction, callback, "Drop operation timed out, did not receive animation completion signal.");
+                                    CompleteCallback(currentAction, callback, "Drop operation timed out, did not receive animation completion signal.");
                                 }));
                             }
                         }
@@ -343,7 +343,7 @@ public class ActionExecutor
                         string theta = null;
                         string vTheta = null;
                         float angleDegrees = 0;
-                        float _angler = 0;
+                        float angularVelocity = 0;
                         foreach (var param in action.ActionParameters)
                         {
                             switch (param.Key)
@@ -365,14 +365,14 @@ public class ActionExecutor
                         {
                             Debug.LogError("theta is null");
                         }
-                        if (!float.TryParse(vTheta, out _angler))
+                        if (!float.TryParse(vTheta, out angularVelocity))
                         {
                             Debug.LogError("vTheta is null");
 
                         }
 
                         yield return new WaitForSeconds(Time.deltaTime);
-                        CompleteCallback(this, action, callback);
+                        CompleteCallback(action, callback);
                         break;
                     }
                 case "gather":
@@ -382,7 +382,7 @@ public class ActionExecutor
                     {
                         // Every other action type just waits 10 seconds and then reports success.
                         yield return new WaitForSeconds(10f);
-                        CompleteCallback(this, action, callback);
+                        CompleteCallback(action, callback);
                         break;
                     }
             }
