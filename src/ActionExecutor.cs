@@ -201,20 +201,19 @@ public class ActionExecutor
                                 animationController.OnAnimationStateChanged += AnimationStateChanged;
                                 animationController.AttachPalletToFork();
 
-                                ActionData currentAction = action;
                                 // Completion comes from the animation END event; when no event
                                 // arrives the timeout below reports a failure.
-                                actionCompletionCallbacks[currentAction.ActionId] = () =>
+                                actionCompletionCallbacks[action.ActionId] = () =>
                                 {
                                     animationController.pallet.name = currentPalletId;
-                                    CompleteCallback(currentAction, callback); 
+                                    CompleteCallback(action, callback); 
                                 };
 
-                                executingActions[currentAction.ActionId] = currentAction;
+                                executingActions[action.ActionId] = action;
                                 animationController.OnKey1();
-                                yield return owner.StartCoroutine(WaitForAnimationTimeout(currentAction.ActionId, "BarU", 5f, () =>
+                                yield return owner.StartCoroutine(WaitForAnimationTimeout(action.ActionId, "BarU", 5f, () =>
                                 {
-                                    CompleteCallback(currentAction, callback, "Pick operation timed out, did not receive animation completion signal.");
+                                    CompleteCallback(action, callback, "Pick operation timed out, did not receive animation completion signal.");
                                 }));
                             }
                         }
@@ -299,12 +298,11 @@ public class ActionExecutor
                                 animationController.OnAnimationStateChanged += AnimationStateChanged;
 
                                 animationController.DetachPallet();
-                                ActionData currentAction = action;
                                 // The held load is cleared before the animation ends, so later
                                 // actions are no longer blocked even if the drop times out.
                                 currentPalletId = "";
                                 currentPalletType = "";
-                                actionCompletionCallbacks[currentAction.ActionId] = () =>
+                                actionCompletionCallbacks[action.ActionId] = () =>
                                 {
                                     if (blockAction != "")
                                     {
@@ -325,14 +323,14 @@ public class ActionExecutor
                                     // After the drop the node is marked TRAY, which changes the
                                     // type check of later drops there.
                                     node.Type = Node.NodeType.TRAY;
-                                    CompleteCallback(currentAction, callback);
+                                    CompleteCallback(action, callback);
                                 };
-                                executingActions[currentAction.ActionId] = currentAction;
-                                animationController.pallet.name = "Pallet" + currentAction.ActionId;
+                                executingActions[action.ActionId] = action;
+                                animationController.pallet.name = "Pallet" + action.ActionId;
                                 animationController.OnKey2();
-                                yield return owner.StartCoroutine(WaitForAnimationTimeout(currentAction.ActionId, "BarD", 5f, () =>
+                                yield return owner.StartCoroutine(WaitForAnimationTimeout(action.ActionId, "BarD", 5f, () =>
                                 {
-                                    CompleteCallback(currentAction, callback, "Drop operation timed out, did not receive animation completion signal.");
+                                    CompleteCallback(action, callback, "Drop operation timed out, did not receive animation completion signal.");
                                 }));
                             }
                         }

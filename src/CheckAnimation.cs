@@ -8,7 +8,6 @@ public class CheckAnimation : MonoBehaviour
     /// </summary>
     public bool HasAnimation(GameObject targetObject)
     {
-        Transform targetTransform = targetObject.transform;
-        return targetTransform.GetComponent<Animator>();
+        return targetObject.GetComponent<Animator>();
     }
 }
