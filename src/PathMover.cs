@@ -28,7 +28,7 @@ public class PathMover
         CurrentVdaTheta = vdaTheta;
         // Turns the angle in radians with counterclockwise-positive into Unity's degrees with
         // clockwise yaw; example: 0 rad gives 90°, π/2 gives 0°.
-        CurrentTheta = (-(float)vdaTheta * Mathf.Rad2Deg)+90f;
+        CurrentTheta = (-vdaTheta * Mathf.Rad2Deg)+90f;
     }
 
     public void UpdateVdaThetaFromUnity(float eulerYDegrees)
@@ -105,7 +105,7 @@ public class PathMover
 
             if (edges[i].Orientation != null)
             {
-                SetTheta((float)Math.Atan2((float)edges[i].OrientationEnd.Y - (float)edges[i].OrientationStart.Y, (float)edges[i].OrientationEnd.X - (float)edges[i].OrientationStart.X));
+                SetTheta((float)Math.Atan2(edges[i].OrientationEnd.Y - edges[i].OrientationStart.Y, edges[i].OrientationEnd.X - edges[i].OrientationStart.X));
             }
 
             // Map Y becomes negative Unity Z, and the height is fixed at 0.95.

@@ -41,9 +41,9 @@ public class VisualizationSender
         var state = new LocalizationData
         {
             SerialNumber = serialNumber,
-            X = (float)transform.position.x + UnityEngine.Random.Range(-0.5f, 0.501f),
-            Y = (float)transform.position.z + UnityEngine.Random.Range(-0.5f, 0.501f),
-            Theta = (float)transform.rotation.eulerAngles.y * Mathf.Deg2Rad
+            X = transform.position.x + UnityEngine.Random.Range(-0.5f, 0.501f),
+            Y = transform.position.z + UnityEngine.Random.Range(-0.5f, 0.501f),
+            Theta = transform.rotation.eulerAngles.y * Mathf.Deg2Rad
         };
         var json = JsonConvert.SerializeObject(state);
         await mqttClientManager.PublishAsync(
