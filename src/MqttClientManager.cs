@@ -45,13 +45,13 @@ public class MqttClientManager
             {
                 // Parsing here throws on invalid JSON before anything is queued, so a bad payload
                 // never reaches the scene objects.
-                string updatedJson = JObject.Parse(payload).ToString(Formatting.None); // minify JSON if needed
+                string minifiedJson = JObject.Parse(payload).ToString(Formatting.None); // minify JSON if needed
 
                 // Scene objects may only be touched on Unity's main thread, while this handler
                 // runs on the client's thread.
                 UnityMainThreadDispatcher.Enqueue(() =>
                 {
-                    UnityEngine.Object.FindObjectOfType<FollowsVDA>().ReceivedOrder(updatedJson);
+                    UnityEngine.Object.FindObjectOfType<FollowsVDA>().ReceivedOrder(minifiedJson);
                     // The same payload is also read as instant actions, so each action in it is
                     // reported as RUNNING.
                     new ActionStateSender().ProcessInstantActionJson(payload);
